@@ -69,11 +69,13 @@ public static class Host
         return true;
     }
 
+    public static IEnumerable<GameObject> Blocks => PlayerLoop.scene.Where(o => o.GetComponent<SquareControl>() != null);
+
     public static string Screen(GameControl game)
     {
         Vector3 camera = game.mainCamera.transform.position;
         return $"[{game.quitButtonText.text}] {game.infoText.text} | {game.gameOverText.text} | camera {game.mainCamera.orthographicSize} ({camera.x:F2}, {camera.y:F2}) | blocks:"
-            + string.Concat(PlayerLoop.scene.Where(o => o.GetComponent<SquareControl>() != null).Select(o => $" ({o.transform.position.x:F1}, {o.transform.position.y:F1})"));
+            + string.Concat(Blocks.Select(o => $" ({o.transform.position.x:F1}, {o.transform.position.y:F1})"));
     }
 
     public static void Main()

@@ -29,7 +29,7 @@ public class GameTests : IDisposable
 
     private string Info => game.infoText.text;
 
-    private static GameObject[] Blocks => PlayerLoop.scene.Where(o => o.GetComponent<SquareControl>() != null).ToArray();
+    private static GameObject[] Blocks => Host.Blocks.ToArray();
 
     private static Vector3[] Places => Blocks.Select(b => b.transform.position).ToArray();
 
