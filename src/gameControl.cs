@@ -169,7 +169,7 @@ public class GameControl : MonoBehaviour
 
 	/// <summary>
 	/// Zooms out by one unit of orthographic size and raises the camera 0.67 to keep the view's
-	/// bottom edge roughly in place. The size has no bounds.
+	/// bottom edge roughly in place. The size has no upper bound.
 	/// </summary>
 	public void MinusButtonClicked()
 	{
@@ -185,6 +185,11 @@ public class GameControl : MonoBehaviour
 
     public void PlusButtonClicked()
     {
+        if(cameraSize <= 1)
+        {
+            return;
+        }
+
         float posX = mainCamera.transform.position.x;
         float posY = mainCamera.transform.position.y;
         float posZ = mainCamera.transform.position.z;

@@ -108,8 +108,8 @@ public class GameTests : IDisposable
     {
         Run("click minus", "click start", "key minus");
         Assert.Contains("camera 7 (0.00, 1.34)", Host.Screen(game));
-        Run("key equals", "click plus");
-        Assert.Contains("camera 5 (0.00, 0.00)", Host.Screen(game));
+        Run(Enumerable.Repeat("click plus", 7).Prepend("key equals").ToArray());
+        Assert.Contains("camera 1 (0.00, -2.68)", Host.Screen(game));
     }
 
     [Fact]
