@@ -111,17 +111,15 @@ public class GameControl : MonoBehaviour
 				gameOverText.text = "Game Over !";
 			}
 
-            float dd = 100f;
             // Casts down from high above the scene at x = 6.5 and takes the first collider hit as
             // the top of the pile.
-            RaycastHit2D hit = Physics2D.Raycast(new Vector2(6.5f, 95f), Vector2.down, dd); 
+            RaycastHit2D hit = Physics2D.Raycast(new Vector2(6.5f, 95f), Vector2.down, 100f); 
             if(hit.collider != null)
             {
                 // Adds 3.5 to the hit object's centre and truncates to one decimal, so 4.37 + 3.5
                 // = 7.87 shows as 7.8.
                 height = hit.collider.gameObject.transform.position.y + 3.5f;
-                int tmp = (int) (height * 10f);
-                height = (float) tmp / 10f;
+                height = (int) (height * 10f) / 10f;
             }
 		}
     }
@@ -138,7 +136,7 @@ public class GameControl : MonoBehaviour
         }
         else
         {
-            y = 5f + (float)i * 1f;
+            y = 5f + i * 1f;
         }
 
         if(i < 0)
@@ -179,7 +177,7 @@ public class GameControl : MonoBehaviour
 
         cameraSize += 1;
         posY += 0.67f;
-        mainCamera.orthographicSize = (float) cameraSize;
+        mainCamera.orthographicSize = cameraSize;
         mainCamera.transform.position = new Vector3(posX, posY, posZ);
 	}
 
@@ -196,7 +194,7 @@ public class GameControl : MonoBehaviour
 
         cameraSize -= 1;
         posY -= 0.67f;
-        mainCamera.orthographicSize = (float)cameraSize;
+        mainCamera.orthographicSize = cameraSize;
         mainCamera.transform.position = new Vector3(posX, posY, posZ);
     }
 
@@ -238,12 +236,10 @@ public class GameControl : MonoBehaviour
     
         using (System.IO.StreamWriter sw = System.IO.File.AppendText(fi.FullName)) 
         {
-            string tmpDate;
             System.DateTime currentDateTimeUtc = System.DateTime.UtcNow;
             System.DateTime currentDateTime = currentDateTimeUtc.ToLocalTime();
             // The log holds one local-time line per session start.
-            tmpDate = currentDateTime.ToString("dd-MM-yyyy HH:mm:ss");
-            sw.WriteLine(tmpDate);
+            sw.WriteLine(currentDateTime.ToString("dd-MM-yyyy HH:mm:ss"));
         } 
     }
 }
