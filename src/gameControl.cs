@@ -20,7 +20,7 @@ public class GameControl : MonoBehaviour
     public GameObject capsule1;
 
     private GameObject[] blocks = new GameObject[8];
-    private int nbrfBlocks = 8;
+    private int nbrOfBlocks = 8;
 	private AudioSource backgroundSound;
 	private float squareTimer;
 	private float timerInterval = 5f;
@@ -142,7 +142,7 @@ public class GameControl : MonoBehaviour
         if(i < 0)
         {
             // Range with int arguments excludes the upper bound, so this yields 0..7.
-            i = UnityEngine.Random.Range(0, nbrfBlocks);
+            i = UnityEngine.Random.Range(0, nbrOfBlocks);
         }
 
         float x = -4f + UnityEngine.Random.Range(-1f, 1f);
@@ -210,7 +210,7 @@ public class GameControl : MonoBehaviour
 		blocks[6] = circle2;
 		blocks[7] = capsule1;
 
-        for(int i=0; i<nbrfBlocks; i++)
+        for(int i=0; i<nbrOfBlocks; i++)
         {
             CreateBlock(i);
         }
